@@ -61,6 +61,7 @@ public class MessagePoolManager : MonoBehaviour {
         // Pool exhausted, create new (shouldn’t happen with small pool)
         TMP_Text newText = CreatePooledText(gravitasTextPrefab);
         gravitasPool.Add(newText);
+        newText.gameObject.SetActive(true);
         Debug.LogWarning($"Gravitas pool expanded to {gravitasPool.Count}");
         return newText;
     }
@@ -74,6 +75,7 @@ public class MessagePoolManager : MonoBehaviour {
         }
         TMP_Text newText = CreatePooledText(boostTextPrefab);
         boostPool.Add(newText);
+        newText.gameObject.SetActive(true);
         Debug.LogWarning($"Boost pool expanded to {boostPool.Count}");
         return newText;
     }

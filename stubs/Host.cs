@@ -172,6 +172,8 @@ namespace EngineStandIn
             Time.time += Time.deltaTime;
             KeysDown = nextDown;
             nextDown = new HashSet<KeyCode>();
+            // What was destroyed between frames, as by the host's own calls, goes before any Start.
+            DestroyDue();
 
             foreach (MonoBehaviour b in Scripts())
                 if (!b.started && b.enabled && !b.destroyed && b.gameObject.activeInHierarchy) { b.started = true; Call(b, "Start"); }
@@ -192,8 +194,7 @@ namespace EngineStandIn
             StepCoroutines();
             Broadcast("LateUpdate");
 
-            foreach (var (target, time) in destroyQueue.ToList())
-                if (time <= Time.time) { destroyQueue.Remove((target, time)); DestroyNow(target); }
+            DestroyDue();
             KeysDown = new HashSet<KeyCode>();
 
             if (pendingScene != null)
@@ -312,6 +313,12 @@ namespace EngineStandIn
                 if (entry.owner != null && entry.owner.gameObject.activeInHierarchy) Guard(() => more = entry.routine.MoveNext());
                 if (!more) coroutines.Remove(entry);
             }
+        }
+
+        private static void DestroyDue()
+        {
+            foreach (var (target, time) in destroyQueue.ToList())
+                if (time <= Time.time) { destroyQueue.Remove((target, time)); DestroyNow(target); }
         }
 
         internal static void ScheduleDestroy(UnityEngine.Object target, float delay)

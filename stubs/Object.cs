@@ -48,9 +48,6 @@ namespace UnityEngine
             return copy;
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            Instantiate(original, position, rotation, null);
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Host.Clone(original, parent);
 
         public static T FindFirstObjectByType<T>() where T : Object => Host.LiveComponents().OfType<T>().FirstOrDefault();
