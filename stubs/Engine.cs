@@ -76,7 +76,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public float distance;
         public Collider collider;
     }
 
@@ -151,7 +150,7 @@ namespace UnityEngine
                 if (t.HasValue && t.Value < best)
                 {
                     best = t.Value;
-                    hitInfo = new RaycastHit { point = origin + dir * best, distance = best, collider = c };
+                    hitInfo = new RaycastHit { point = origin + dir * best, collider = c };
                 }
             }
             return hitInfo.collider != null;
@@ -241,11 +240,10 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f;
-        public int pixelWidth = 1920, pixelHeight = 1080;
-        public RenderingPath renderingPath = RenderingPath.Forward;
+        private const float fieldOfView = 60f;
+        private const int pixelWidth = 1920, pixelHeight = 1080;
         public DepthTextureMode depthTextureMode;
-        public RenderingPath actualRenderingPath => renderingPath;
+        public RenderingPath actualRenderingPath => RenderingPath.Forward;
 
         /// <summary>The first enabled camera tagged MainCamera.</summary>
         public static Camera main =>

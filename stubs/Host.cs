@@ -154,7 +154,7 @@ namespace EngineStandIn
                     case Rigidbody r: parts.Add($"Rigidbody velocity {r.linearVelocity} kinematic {r.isKinematic}"); break;
                     case Camera cam: parts.Add($"Camera depthTextureMode {cam.depthTextureMode}"); break;
                     case AudioSource s: parts.Add($"AudioSource playing {s.isPlaying}"); break;
-                    case Behaviour b when c is not Transform: parts.Add($"{c.GetType().Name}{(b.enabled ? "" : " (disabled)")}"); break;
+                    case Behaviour b: parts.Add($"{c.GetType().Name}{(b.enabled ? "" : " (disabled)")}"); break;
                 }
             }
             return string.Join("; ", parts);

@@ -17,7 +17,6 @@ namespace UnityEngine
         public static Vector3 right => new Vector3(1, 0, 0);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator *(float d, Vector3 a) => a * d;
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
@@ -50,7 +49,6 @@ namespace UnityEngine
 
         public static Quaternion Euler(float x, float y, float z) =>
             AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
@@ -232,8 +230,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random rng = new System.Random();
-        public static void InitState(int seed) => rng = new System.Random(seed);
+        private static readonly System.Random rng = new System.Random();
         public static float value => (float)rng.NextDouble();
         /// <summary>Integer in min..max-1.</summary>
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);

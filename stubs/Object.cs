@@ -27,7 +27,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object other) => other is Object o ? this == o : other is null && destroyed;
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
-        public override string ToString() => $"{name} ({GetType().Name})";
 
         /// <summary>Deferred to the end of the frame, or to t seconds of scaled time from now.</summary>
         public static void Destroy(Object obj) => Host.ScheduleDestroy(obj, 0f);
@@ -183,7 +182,7 @@ namespace UnityEngine
         }
 
         public Vector3 localPosition { get => localPos; set => localPos = value; }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
 

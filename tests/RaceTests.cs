@@ -300,7 +300,7 @@ public class RaceTests : GameTest
     public void Job25_TimeUpEndsTheRace()
     {
         Load("ViaLatina");
-        Run("wait 301"); // 300 s of summed float frame times end a few frames after 300 frames-worth
+        Run("wait 301"); // the run time, summed in float steps, reaches 300 s a few frames late
         Assert.Equal("Time's Up! Race Over.\nTime: 05:00\nGravitas Earned: 0", Text("finishMessage"));
         Assert.False(Shown("timerText"));
         Assert.True(Get<RaceManager>().IsRaceEnded());
