@@ -55,7 +55,7 @@ public static class Commands
                         output.WriteLine($"{PathOf(text.transform)}: {text.text.Replace("\n", " | ")}");
                     break;
                 case "inspect":
-                    output.WriteLine(Host.Describe(Find(words[1])));
+                    output.WriteLine(Host.Describe(Find(rest)));
                     break;
                 default:
                     output.WriteLine($"Unknown command {words[0]}: wait S, key K, hold K S, click NAME, enter NAME [OTHER], collide A B, show, inspect NAME");
