@@ -5,13 +5,14 @@ public class AppleCollectible : MonoBehaviour
     [SerializeField] private HUDManager hudManager;
     [SerializeField] private AudioSource audioSource; // Reference to AudioSource on PlayerChariot
     [SerializeField] private AudioClip appleCollisionSound; // Optional, assign if not on AudioSource
+    private bool isCollected;
 
     /// <summary>
     /// Counts only a collider tagged Player that has PlayerMovement on the same object.
     /// </summary>
     void OnTriggerEnter(Collider other)
     {
-        if (other.CompareTag("Player"))
+        if (other.CompareTag("Player") && !isCollected)
         {
             PlayerMovement player = other.GetComponent<PlayerMovement>();
             if (player != null)
@@ -24,6 +25,8 @@ public class AppleCollectible : MonoBehaviour
                 {
                     // Only collect if below max energy
                     int gain = UpgradeManager.Instance != null ? UpgradeManager.Instance.GetAppleEnergy() : 10;
+                    // Set at once, as Destroy below is deferred to the end of the frame.
+                    isCollected = true;
                     player.AddEnergy(gain);
                     // Play sound on PlayerChariot's AudioSource (spatialBlend 0)
                     if (audioSource != null && appleCollisionSound != null)

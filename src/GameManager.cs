@@ -15,15 +15,17 @@ public class GameManager : MonoBehaviour
     private MessagePoolManager poolManager;
     private bool isRaceEnded;
     private AudioSource playerAudioSource;
+    private static GameManager instance;
 
     private void Awake()
     {
         // Keeps a single instance; a later duplicate destroys itself before touching PlayerPrefs.
-        if (FindObjectsByType<GameManager>(FindObjectsSortMode.None).Length > 1)
+        if (instance != null && instance != this)
         {
             Destroy(gameObject);
             return;
         }
+        instance = this;
         totalGravitas = PlayerPrefs.GetInt("TotalGravitas", 0);
         runGravitas = 0;
     }
@@ -153,14 +155,15 @@ public class GameManager : MonoBehaviour
             text.alpha = Mathf.Lerp(1, 0, elapsed / duration);
             yield return null;
         }
-        // Texts already returned in HandleRaceEnded are returned again here when the coroutine
-        // finishes.
         poolManager.ReturnText(text);
     }
 
     private void HandleRaceEnded()
     {
         isRaceEnded = true;
+        // The fades stop here, so a text returned below is not returned again while a later
+        // popup uses it.
+        StopAllCoroutines();
         if (poolManager != null)
         {
             foreach (var text in poolManager.GetGravitasPool())

@@ -15,6 +15,7 @@ public class GravitasCache : MonoBehaviour
     private HUDManager hudManager;
     private GameManager gameManager;
     private AudioSource playerAudioSource;
+    private bool isCollected;
 
     private void Start()
     {
@@ -51,8 +52,9 @@ public class GravitasCache : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        if (other.CompareTag("Player"))
+        if (other.CompareTag("Player") && !isCollected)
         {
+            isCollected = true;
             Debug.Log("Player collected GravitasCache");
             if (playerAudioSource != null && gravitasSound != null)
             {
@@ -70,7 +72,8 @@ public class GravitasCache : MonoBehaviour
                 gameManager.AddGravitas(gravitasReward);
             }
             GameEvents.RaiseBoostMessage($"+{gravitasReward} Gravitas");
-            // Destroyed after awarding so a second trigger contact cannot award twice.
+            // Destroy is deferred to the end of the frame; isCollected keeps a second trigger
+            // contact before then from awarding twice.
             Destroy(gameObject);
         }
     }

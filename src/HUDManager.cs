@@ -49,9 +49,14 @@ public class HUDManager : MonoBehaviour
         // no key is stored yet.
         wheelCount = PlayerPrefs.GetInt("WheelCount", 3);
         nitroatsCount = PlayerPrefs.GetInt("NitroatsCount", 3);
-        // These reads use gameManager, raceManager and playerMovement before the
-        // FindFirstObjectByType fallbacks below run, so those references must be assigned in the
-        // inspector or these lines throw.
+        // The fallbacks run first, because the reads below use gameManager, raceManager and
+        // playerMovement.
+        if (raceManager == null) raceManager = FindFirstObjectByType<RaceManager>();
+        if (gameManager == null) gameManager = FindFirstObjectByType<GameManager>();
+        if (cameraFollow == null) cameraFollow = FindFirstObjectByType<CameraFollow>();
+        if (playerMovement == null) playerMovement = FindFirstObjectByType<PlayerMovement>();
+        if (poolManager == null) poolManager = FindFirstObjectByType<MessagePoolManager>();
+        if (archManager == null) archManager = FindFirstObjectByType<ArchManager>();
         gravitasText.text = $"Gravitas Earned - {gameManager.GetRunGravitas()}";
         nitroatsText.text = $"Nitroats - {nitroatsCount}";
         verutaText.text = $"Veruta - {PlayerPrefs.GetInt("VerutaCount", 3)}";
@@ -76,13 +81,6 @@ public class HUDManager : MonoBehaviour
         }
         panelRevivePopup.SetActive(false);
         offRoadWarningText.gameObject.SetActive(false);
-
-        if (raceManager == null) raceManager = FindFirstObjectByType<RaceManager>();
-        if (gameManager == null) gameManager = FindFirstObjectByType<GameManager>();
-        if (cameraFollow == null) cameraFollow = FindFirstObjectByType<CameraFollow>();
-        if (playerMovement == null) playerMovement = FindFirstObjectByType<PlayerMovement>();
-        if (poolManager == null) poolManager = FindFirstObjectByType<MessagePoolManager>();
-        if (archManager == null) archManager = FindFirstObjectByType<ArchManager>();
 
         // Subscriptions are static events; each one must have a matching removal in OnDestroy, or
         // a reloaded scene would keep calling into the destroyed HUD.

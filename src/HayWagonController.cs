@@ -20,7 +20,8 @@ public class HayWagonController : MonoBehaviour
     [SerializeField] private float slowFactor = 50f;
 
     private Rigidbody rb;
-    private int currentWaypointIndex;
+    // Starts at 1: Start places the wagon on waypoint 0 and faces it toward waypoint 1.
+    private int currentWaypointIndex = 1;
     private bool movingForward = true;
     private float turnTimer;
     private RaceManager raceManager;

@@ -304,11 +304,14 @@ namespace EngineStandIn
             if (more) coroutines.Add((owner, routine, frame));
         }
 
+        internal static void StopCoroutines(MonoBehaviour owner) => coroutines.RemoveAll(entry => ReferenceEquals(entry.owner, owner));
+
         private static void StepCoroutines()
         {
             foreach (var entry in coroutines.ToList())
             {
-                if (entry.frame == frame) continue;
+                // A routine stopped earlier in this step does not resume.
+                if (entry.frame == frame || !coroutines.Contains(entry)) continue;
                 bool more = false;
                 if (entry.owner != null && entry.owner.gameObject.activeInHierarchy) Guard(() => more = entry.routine.MoveNext());
                 if (!more) coroutines.Remove(entry);

@@ -144,6 +144,9 @@ namespace UnityEngine
     {
         /// <summary>Runs the routine to its first yield now; `yield return null` resumes it a frame later.</summary>
         public void StartCoroutine(IEnumerator routine) => Host.StartCoroutine(this, routine);
+
+        /// <summary>Ends every routine this behaviour started; none of them resumes.</summary>
+        public void StopAllCoroutines() => Host.StopCoroutines(this);
     }
 
     public class Transform : Component, IEnumerable

@@ -38,6 +38,12 @@ public class RaceTests : GameTest
         Assert.Equal("Time Remaining - 04:59", Text("timerText"));
         Assert.Equal("Next Mile Worth - 49", Text("awardText"));
         Assert.False(Shown("panelRevivePopup") || Shown("panelRaceEnd") || Shown("pausePanel") || Shown("offRoadWarningText"));
+        // Left unassigned, the HUD's references are found before its first reads, and it still listens.
+        Host.LoadScene("ViaLatina");
+        foreach (string field in new[] { "gameManager", "raceManager", "playerMovement" }) Scenes.Set(Get<HUDManager>(), field, null);
+        Run("wait 0.02", "enter GravitasCache");
+        Assert.Equal("HP - 100", Text("chariotHPText"));
+        Assert.Equal("Gravitas Earned - 100", Text("gravitasText"));
         NoExceptions();
     }
 
@@ -155,6 +161,8 @@ public class RaceTests : GameTest
     public void Job17_HayWagonDrivesHitsCrushesAndFallsSilentAtZeroHp()
     {
         Load("ViaLatina");
+        Run("wait 0.05");
+        Assert.InRange(At("HayWagon").eulerAngles.y, 78f, 79.5f); // still facing Waypoint2 after its first steps
         Run("wait 3");
         float x1 = Pos("HayWagon").x;
         Run("wait 3");
@@ -412,6 +420,14 @@ public class RaceTests : GameTest
         Assert.Equal(6, Popups().Length);
         Run("wait 2.1");
         Assert.Empty(Popups());
+        // The same for the HUD's messages: a sixth at once is shown too.
+        PlayerPrefs.SetInt("WheelCount", 0);
+        PlayerPrefs.SetInt("NitroatsCount", 0);
+        PlayerPrefs.SetInt("VerutaCount", 0);
+        Load("ViaLatina");
+        Run("enter HazardTrigger", "enter GravitasCache", "key R", "key N", "key Space", "wait 0.5", "key R");
+        Assert.True(Logged("Boost pool expanded to 6"));
+        Assert.Equal(6, Messages().Length);
         NoExceptions();
     }
 
@@ -433,6 +449,10 @@ public class RaceTests : GameTest
         Assert.Equal("Gravitas Earned - 146", Text("gravitasText"));
         Assert.Equal(146, PlayerPrefs.GetInt("TotalGravitas"));
         NoExceptions();
+        // Two in one scene wake together: one of them stays.
+        Host.RegisterScene("TwoGameManagers", () => { new GameObject("GameA").AddComponent<GameManager>(); new GameObject("GameB").AddComponent<GameManager>(); });
+        Load("TwoGameManagers");
+        Assert.Single(UnityEngine.Object.FindObjectsByType<GameManager>(FindObjectsSortMode.None));
     }
 
     [Fact]
