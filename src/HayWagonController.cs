@@ -132,13 +132,13 @@ public class HayWagonController : MonoBehaviour
         Quaternion flatRotation = Quaternion.Euler(0, targetRotation.eulerAngles.y, 0);
         rb.MoveRotation(Quaternion.Slerp(rb.rotation, flatRotation, Time.fixedDeltaTime * turnSpeed));
 
-        Vector3 raycastOrigin = rb.position + movement;
-        Vector3 centerRaycastOrigin = rb.position + movement * 0.5f;
-        Vector3 predictedPos = raycastOrigin + direction * speed * Time.fixedDeltaTime;
+        Vector3 nextPos = rb.position + movement;
+        Vector3 halfwayPos = rb.position + movement * 0.5f;
+        Vector3 predictedPos = nextPos + direction * speed * Time.fixedDeltaTime;
 
         float currentHeight = terrain.SampleHeight(rb.position) + terrain.transform.position.y;
-        float centerHeight = terrain.SampleHeight(centerRaycastOrigin) + terrain.transform.position.y;
-        float frontHeight = terrain.SampleHeight(raycastOrigin) + terrain.transform.position.y;
+        float centerHeight = terrain.SampleHeight(halfwayPos) + terrain.transform.position.y;
+        float frontHeight = terrain.SampleHeight(nextPos) + terrain.transform.position.y;
         float predictedHeight = terrain.SampleHeight(predictedPos) + terrain.transform.position.y;
         // Takes the highest of four terrain samples (current, halfway, next step, one step beyond)
         // plus 0.5 clearance so the wagon rises before a slope reaches it.
@@ -146,9 +146,9 @@ public class HayWagonController : MonoBehaviour
 
         // Height eases toward the target, about 10% per step at a 0.02 fixed step, instead of
         // snapping.
-        raycastOrigin.y = Mathf.Lerp(rb.position.y, maxHeight, Time.fixedDeltaTime * 5f);
+        nextPos.y = Mathf.Lerp(rb.position.y, maxHeight, Time.fixedDeltaTime * 5f);
 
-        rb.MovePosition(raycastOrigin);
+        rb.MovePosition(nextPos);
 
         // Reaching a waypoint is judged on the XZ plane only, so height differences never stop
         // progress.
