@@ -316,8 +316,7 @@ public class HUDManager : MonoBehaviour
             PlayerPrefs.SetInt("RevivesCount", revivesCount);
             revivesText.text = $"Revives - {revivesCount}";
 
-            Vector3 lastArchPosition = playerMovement.GetLastArchPosition();
-            playerMovement.transform.position = lastArchPosition != Vector3.zero ? lastArchPosition : Vector3.zero;
+            playerMovement.transform.position = playerMovement.GetLastArchPosition();
             playerMovement.ResetForRevive();
             cameraFollow.SnapToPlayer();
 
@@ -380,12 +379,12 @@ public class HUDManager : MonoBehaviour
             wheelsText.text = $"Wheels - {wheelCount}";
             
             // USE UPGRADE MANAGER FOR WHEELS VALUE
-            int accelerateBonus = UpgradeManager.Instance != null ? 
+            int repairAmount = UpgradeManager.Instance != null ? 
                 UpgradeManager.Instance.GetWheelsRepairValue() : 10;
             
             // The negative value passed to ReduceChariotHP restores HP; the default repair of 10
             // is used when there is no UpgradeManager instance.
-            raceManager.ReduceChariotHP(-accelerateBonus, true);
+            raceManager.ReduceChariotHP(-repairAmount, true);
             playerMovement.PlayWheelRepairSound();
         }
         else
