@@ -76,9 +76,9 @@ public class ArchController : MonoBehaviour
                 GameManager gm = FindFirstObjectByType<GameManager>();
                 if (gm != null)
                 {
-                    float timeSinceLastGrav = playerMovement.GetTimeSinceLastArch();
-                    int multipliedReward = gm.GetCurrentArchGravitas(GetGravitasReward(), timeSinceLastGrav);
-                    awardText.text = $"+{multipliedReward}";
+                    float timeSinceLastArch = playerMovement.GetTimeSinceLastArch();
+                    int currentReward = gm.GetCurrentArchGravitas(GetGravitasReward(), timeSinceLastArch);
+                    awardText.text = $"+{currentReward}";
                 }
             }
         }
@@ -94,9 +94,9 @@ public class ArchController : MonoBehaviour
             archManager.OnArchPassed(this, archNumber, GetGravitasReward(), archPassSound);
             Vector3 respawnPos = spawnPoint != null ? spawnPoint.position : transform.position;
             // The respawn heading is the player's yaw on entry, not the arch's rotation.
-            float archYRot = other.transform.eulerAngles.y;
-            playerMovement.UpdateLastArch(respawnPos, archYRot);
-            Debug.Log($"Last arch position updated to: {respawnPos}, YRot: {archYRot}");
+            float respawnYRot = other.transform.eulerAngles.y;
+            playerMovement.UpdateLastArch(respawnPos, respawnYRot);
+            Debug.Log($"Last arch position updated to: {respawnPos}, YRot: {respawnYRot}");
         }
     }
 
