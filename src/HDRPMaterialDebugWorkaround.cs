@@ -14,7 +14,7 @@ public static class HDRPMaterialDebugWorkaround
         Debug.Log("[HDRP Workaround] Applying Material Debug disable...");
 
         // The pipeline can be absent this early; this method changes nothing in either branch.
-        if (RenderPipelineManager.currentPipeline is HDRenderPipeline hdrp)
+        if (RenderPipelineManager.currentPipeline is HDRenderPipeline)
         {
             Debug.Log("[HDRP Workaround] HDRenderPipeline detected early. Workaround applied.");
         }
